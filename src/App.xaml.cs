@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TremendoMemoryLeak
+{
+    public partial class App : Application
+    {
+    }
+}
