@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
+using System.Reflection.PortableExecutable;
+using System.Runtime.CompilerServices;
+using System.Xml.Linq;
+using Xunit;
+
+namespace TremendoMemoryLeak.Tests
+{
+    // WPF cannot load on Linux: the built assembly is read as metadata and the views as XML.
+    public class ProgramTests
+    {
+        static XElement Xaml(string name, [CallerFilePath] string here = "") =>
+            XElement.Load(Path.Combine(Path.GetDirectoryName(here), "../src", name));
+
+        static PEReader Built() =>
+            new PEReader(File.OpenRead(Path.Combine(AppContext.BaseDirectory, "TremendoMemoryLeak.dll")));
+
+        static string FullName(MetadataReader md, TypeDefinitionHandle type) =>
+            md.GetString(md.GetTypeDefinition(type).Namespace) + "." + md.GetString(md.GetTypeDefinition(type).Name);
+
+        [Fact]
+        public void StartRunsAppWhichOpensMainWindow()
+        {
+            using var pe = Built();
+            var md = pe.GetMetadataReader();
+            var main = md.GetMethodDefinition((MethodDefinitionHandle)MetadataTokens.EntityHandle(pe.PEHeaders.CorHeader.EntryPointTokenOrRelativeVirtualAddress));
+            Assert.Equal("TremendoMemoryLeak.App.Main", FullName(md, main.GetDeclaringType()) + "." + md.GetString(main.Name));
+            var window = Xaml((string)Xaml("App.xaml").Attribute("StartupUri"));
+            Assert.Equal("TremendoMemoryLeak.MainWindow", (string)window.Attribute(XNamespace.Get("http://schemas.microsoft.com/winfx/2006/xaml") + "Class"));
+        }
+
+    }
+}
