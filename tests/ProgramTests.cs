@@ -22,6 +22,10 @@ namespace TremendoMemoryLeak.Tests
         static string FullName(MetadataReader md, TypeDefinitionHandle type) =>
             md.GetString(md.GetTypeDefinition(type).Namespace) + "." + md.GetString(md.GetTypeDefinition(type).Name);
 
+        static string[] Properties(MetadataReader md, string type) =>
+            md.GetTypeDefinition(md.TypeDefinitions.First(t => FullName(md, t) == type)).GetProperties()
+                .Select(p => md.GetString(md.GetPropertyDefinition(p).Name)).ToArray();
+
         [Fact]
         public void StartRunsAppWhichOpensMainWindow()
         {
@@ -33,5 +37,22 @@ namespace TremendoMemoryLeak.Tests
             Assert.Equal("TremendoMemoryLeak.MainWindow", (string)window.Attribute(XNamespace.Get("http://schemas.microsoft.com/winfx/2006/xaml") + "Class"));
         }
 
+        [Fact]
+        public void WindowShowsEachHmisRow()
+        {
+            var window = Xaml("MainWindow.xaml");
+            Assert.Equal("{Binding RelativeSource={RelativeSource Self}}", (string)window.Attribute("DataContext"));
+            var list = window.Descendants().Single(e => e.Attribute("ItemsSource") != null);
+            Assert.Equal("{Binding Hmis}", (string)list.Attribute("ItemsSource"));
+            var bound = list.Descendants().Attributes().Select(a => a.Value).ToArray();
+            using var pe = Built();
+            var md = pe.GetMetadataReader();
+            Assert.Contains("Hmis", Properties(md, "TremendoMemoryLeak.MainWindow"));
+            foreach (var name in new[] { "Estado", "Dato1", "Dato2" })
+            {
+                Assert.Contains("{Binding " + name + "}", bound);
+                Assert.Contains(name, Properties(md, "TremendoMemoryLeak.Datos"));
+            }
+        }
     }
 }
