@@ -19,8 +19,11 @@ namespace TremendoMemoryLeak.Tests
         static PEReader Built() =>
             new PEReader(File.OpenRead(Path.Combine(AppContext.BaseDirectory, "TremendoMemoryLeak.dll")));
 
-        static string FullName(MetadataReader md, TypeDefinitionHandle type) =>
-            md.GetString(md.GetTypeDefinition(type).Namespace) + "." + md.GetString(md.GetTypeDefinition(type).Name);
+        static string FullName(MetadataReader md, TypeDefinitionHandle handle)
+        {
+            var type = md.GetTypeDefinition(handle);
+            return md.GetString(type.Namespace) + "." + md.GetString(type.Name);
+        }
 
         static string[] Properties(MetadataReader md, string type) =>
             md.GetTypeDefinition(md.TypeDefinitions.First(t => FullName(md, t) == type)).GetProperties()
@@ -48,10 +51,11 @@ namespace TremendoMemoryLeak.Tests
             using var pe = Built();
             var md = pe.GetMetadataReader();
             Assert.Contains("Hmis", Properties(md, "TremendoMemoryLeak.MainWindow"));
+            var datos = Properties(md, "TremendoMemoryLeak.Datos");
             foreach (var name in new[] { "Estado", "Dato1", "Dato2" })
             {
                 Assert.Contains("{Binding " + name + "}", bound);
-                Assert.Contains(name, Properties(md, "TremendoMemoryLeak.Datos"));
+                Assert.Contains(name, datos);
             }
         }
     }
