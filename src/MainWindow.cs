@@ -19,8 +19,9 @@ namespace TremendoMemoryLeak
         {
             InitializeComponent();
             // Fires first after 1000 ms, then every 1000 ms; the field keeps the Timer reachable
-            // so it is not collected.
+            // so it is not collected, and it is disposed when the window closes.
             timer = new Timer(ActualizacionUI_Tick, null, 1000, 1000); // Timer para simular la recarga de detos
+            Closed += (s, e) => timer.Dispose();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
