@@ -40,7 +40,7 @@ namespace TremendoMemoryLeak
             // The timer callback runs on a thread-pool thread, so collection and brush changes are
             // marshalled to the UI thread; Invoke blocks the timer thread until the UI work
             // finishes.
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 // Brushes are created on the UI thread because a SolidColorBrush is a
                 // DispatcherObject tied to the thread that made it.
@@ -55,7 +55,7 @@ namespace TremendoMemoryLeak
                 Hmis.Add(HmiBQ2);
                 // Hmis is get-only, so this event never carries a new instance.
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Hmis)));
-            }));
+            });
         }
     }
 
