@@ -61,7 +61,7 @@ namespace TremendoMemoryLeak
 
     public class Datos : INotifyPropertyChanged
     {
-        public System.Windows.Media.Brush Estado { get; set; }
+        public Brush Estado { get; set; }
         public string Dato1 { get; set; } //Dato1 y Dato2 son string de prueba
         public string Dato2 { get; set; }
         public event PropertyChangedEventHandler PropertyChanged;
